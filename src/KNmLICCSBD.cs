@@ -127,13 +127,11 @@ namespace KNmLICCSBD
                     return DBNull.Value;
                 return retVal;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
+                // El servidor pudo aplicar el delta antes del timeout: se reconecta sin repetirlo
                 InicializaServer();
-                retVal = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retVal == null)
-                    return DBNull.Value;
-                return retVal;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -367,13 +365,13 @@ namespace KNmLICCSBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -601,16 +599,11 @@ namespace KNmLICCSBD
 
                 return retVal;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
+                // El servidor pudo ejecutar la sentencia antes del timeout: se reconecta sin repetirla
                 InicializaServer();
-                Object[] MyData = (Object[])pDataIN;
-                Object[] MyRes;
-
-                int retVal = com.EjecutarSQL(MyData, out MyRes, out pStError);
-                pDataOUT = MyRes;
-
-                return retVal;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

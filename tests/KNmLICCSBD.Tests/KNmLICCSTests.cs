@@ -151,7 +151,7 @@ namespace KNmLICCSBD.Tests
         [Fact]
         public void TrasPerderLaConexion_ReconectaEIniciaSesionDeNuevo()
         {
-            KNmLICCS registros = Conectar(), sql = Conectar(), fecha = Conectar();
+            KNmLICCS registros = Conectar(), sql = Conectar(), fecha = Conectar(), delta = Conectar();
             int errores, cuantos;
             object dueno = null, salida;
             string error;
@@ -162,9 +162,17 @@ namespace KNmLICCSBD.Tests
 
             object parametros = DBNull.Value;
             Assert.Equal("fila", registros.AS_GetRecords("reconexion", -1, out cuantos, 0, "", ref parametros, ref dueno));
-            Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
             COMException ex = Assert.Throws<COMException>(() => fecha.BuscarFechaServidor());
             Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+
+            // Tras un timeout la escritura no se repite, pero la sesion nueva queda lista
+            ex = Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
+            Assert.EndsWith("ingrese nuevamente", ex.Message);
+            Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
+            ex = Assert.Throws<COMException>(() => delta.AS_ApplyUpdates("reconexion", "otra", 0, out errores, ref dueno));
+            Assert.EndsWith("ingrese nuevamente", ex.Message);
+            Assert.Equal("fila", registros.AS_GetRecords("reconexion", -1, out cuantos, 0, "", ref parametros, ref dueno));
+            Assert.Equal(DBNull.Value, delta.AS_ApplyUpdates("reconexion", "otra", 0, out errores, ref dueno));
         }
 
         [Fact]
