@@ -153,7 +153,7 @@ namespace KNmLICCSBD
 
             object[] MyParams;
 
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 MyParams = (object[])Params;
             else
             {
@@ -522,9 +522,7 @@ namespace KNmLICCSBD
             {
                 Object[] MyData = (Object[])pDataIN;
 
-                int retVal = com.GenerarRMT(MyData);
-
-                return retVal;
+                return com.GenerarRMT(MyData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
